@@ -1,0 +1,4 @@
+namespace Voidforged
+{
+    public enum RunState { Menu, Hangar, Running, LevelUp, Extracted, Dead }
+}
