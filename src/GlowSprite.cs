@@ -13,6 +13,9 @@ namespace Voidforged
         float _size;
         float _t;
 
+        /// <summary>
+        /// Adds a glow as a child of parent; the caller may then set its pulse.
+        /// </summary>
         public static GlowSprite Attach(Transform parent, Vector3 localPos, Color color, float intensity, float size)
         {
             var go = GameObject.CreatePrimitive(PrimitiveType.Quad);

@@ -13,6 +13,9 @@ namespace Voidforged
         private bool _homing;
         private float _speed = 4f;
 
+        /// <summary>
+        /// Drops an orb worth value at pos, on the ground, under parent.
+        /// </summary>
         public static LootOrb Create(Vector3 pos, float value, Transform parent)
         {
             var go = new GameObject("Salvage");

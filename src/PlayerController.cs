@@ -129,6 +129,9 @@ namespace Voidforged
             return best;
         }
 
+        /// <summary>
+        /// Hull down by amount; at 0 the run ends in death.
+        /// </summary>
         public void TakeDamage(float amount)
         {
             if (Hp <= 0f) return;

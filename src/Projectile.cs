@@ -20,6 +20,9 @@ namespace Voidforged
         private float _size;
         private readonly List<Enemy> _hit = new List<Enemy>();
 
+        /// <summary>
+        /// Fires a bolt from pos along dir and registers it with the run.
+        /// </summary>
         public static Projectile Spawn(Vector3 pos, Vector3 dir, float speed, float damage, float life, int pierce, float size)
         {
             var go = new GameObject("Bolt");
