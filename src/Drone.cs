@@ -55,9 +55,9 @@ namespace Voidforged
             // The timer keeps counting below zero while no enemy is in range, so the first shot
             // fires the moment one enters the 18-unit range.
             if (_fire > 0f) return;
-            var target2 = player.NearestEnemy(18f);
-            if (target2 == null) return;
-            var dir = target2.transform.position - transform.position;
+            var enemy = player.NearestEnemy(18f);
+            if (enemy == null) return;
+            var dir = enemy.transform.position - transform.position;
             dir.y = 0f;
             // Skip when the target sits almost directly below or above, since normalizing a
             // near-zero vector would give no usable direction.
