@@ -36,9 +36,8 @@ namespace Voidforged
             // inside.
             PlayerInside = Vector3.Distance(p, c) <= radius;
 
-            bool channel = PlayerInside && rm.IsRunning && Input.GetKey(KeyCode.E);
-            Channeling = channel;
-            if (channel)
+            Channeling = PlayerInside && rm.IsRunning && Input.GetKey(KeyCode.E);
+            if (Channeling)
             {
                 // Channel time is floored at 0.5 s; the default 3.5 s adds about 0.29 progress per
                 // second.

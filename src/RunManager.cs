@@ -106,8 +106,7 @@ namespace Voidforged
 
         private void Update()
         {
-            float udt = Time.unscaledDeltaTime;
-            _pulse += udt;
+            _pulse += Time.unscaledDeltaTime;
 
             if (State == RunState.Running)
             {
