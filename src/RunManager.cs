@@ -178,8 +178,8 @@ namespace Voidforged
             Vector3 pos = pc + new Vector3(Mathf.Cos(ang) * dist, 0f, Mathf.Sin(ang) * dist);
             // Clamping to the ±32 arena bounds can pull a spawn point closer to the player than
             // the 26 minimum when the player stands near a wall.
-            pos.x = Mathf.Clamp(pos.x, -32f, 32f);
-            pos.z = Mathf.Clamp(pos.z, -32f, 32f);
+            pos.x = Mathf.Clamp(pos.x, -PlayerController.ArenaBound, PlayerController.ArenaBound);
+            pos.z = Mathf.Clamp(pos.z, -PlayerController.ArenaBound, PlayerController.ArenaBound);
             pos.y = 0f;
             Enemy e = Enemy.Create(kind, pos, hpScale, _entityRoot);
             Enemies.Add(e);
