@@ -125,7 +125,6 @@ namespace Voidforged
                 var hmr = halo.AddComponent<MeshRenderer>();
                 hmr.sharedMaterial = GameBootstrap.I.MatProjectile;
                 hmr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
-                e._body = body.transform;
             }
 
             return e;
